@@ -1,0 +1,57 @@
+/*
+ * Adds or refreshes a paired device. The device in the message is wrapped in a DBWedgeDevice, an
+ * equal stored entry is replaced by it, and the settings are saved. A log entry and an Add
+ * device-sync event are then raised. Errors are logged and raised as error log entries rather than
+ * thrown.
+ */
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DBWedgeLib.Infrastructure;
+using DBWedgeLib.Models;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using SharedCore.Models.Response;
+
+
+namespace DBWedgeLib.Messages
+{
+   internal class SyncMessage : IMessage
+   {
+      private              WedgeSettings      _config;
+      private              ILogger<SyncMessage>   _logger;
+      private              IChangeNotifier    _changeNotifier;
+
+      public SyncMessage(WedgeSettings config, ILogger<SyncMessage> logger, IChangeNotifier changeNotifier)
+      {
+         _config         = config;
+         _logger         = logger;
+         _changeNotifier = changeNotifier;
+      }
+
+      public IEnumerable<string> Aliases { get { yield return "SYNC"; } }
+
+      public async Task Handle(string data)
+      {
+         try
+         {
+            var e = new DBWedgeDevice(JsonConvert.DeserializeObject<DeviceDataResponse>(data).Device);
+            // Remove drops the first entry that compares equal, and Add appends the newly built
+            // one, so a known device ends up once, at the end of the list, holding only the
+            // message's data.
+            _config.Devices.Remove(e);
+            _config.Devices.Add(e);
+            _config.Save();
+            _changeNotifier.TriggerLogEntry(this, new LogArgs { Message = "Syncing device: " + e.DeviceId });
+            _changeNotifier.TriggerDeviceSync(this, new DeviceSyncArgs { Action = DeviceSyncArgs.DeviceAction.Add, Device = e });
+         }
+         catch (Exception ex)
+         {
+            _logger.LogError(ex, "Error handling SYNC message");
+            _changeNotifier.TriggerErrorLogEntry(this, new LogArgs { Message = ex.Message });
+         }
+
+         await Task.CompletedTask.ConfigureAwait(false);
+      }
+   }
+}

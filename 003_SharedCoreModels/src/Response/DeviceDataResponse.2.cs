@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using SharedCore.Models.Parameters;
+
+namespace SharedCore.Models.Response
+{
+    public class DeviceDataResponse : Response
+    {
+        [JsonProperty("device")]
+        public DeviceParameters Device { get; set; }
+    }
+}
