@@ -116,7 +116,7 @@ namespace DBWedgeLib
       await _client.Close().ConfigureAwait(false);
     }
 
-    public async Task Subscribe(DBWedgeDevice device)
+    public async Task Subscribe(DeviceParameters device)
     {
       if (device == null)
       {
@@ -246,6 +246,11 @@ namespace DBWedgeLib
       _config.Save();
       _client.Connect();
     }
+    public AddinParameters GetAddin()
+    {
+      return _config.Addin.ToParameters();
+    }
+
     public Uri? GetServerUrl()
     {
       return _config.ServerUrl;
@@ -261,7 +266,7 @@ namespace DBWedgeLib
       return _config;
     }
 
-    public async Task PauseDevice(DBWedgeDevice device)
+    public async Task PauseDevice(DeviceParameters device)
     {
       if (device == null)
       {
@@ -288,7 +293,7 @@ namespace DBWedgeLib
       }
     }
 
-    public async Task ResumeDevice(DBWedgeDevice device)
+    public async Task ResumeDevice(DeviceParameters device)
     {
       if (device == null)
       {
@@ -315,7 +320,7 @@ namespace DBWedgeLib
       }
     }
 
-    public async Task RemoveDevice(DBWedgeDevice device)
+    public async Task RemoveDevice(DeviceParameters device)
     {
       if (device == null)
       {

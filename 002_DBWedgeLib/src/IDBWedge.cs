@@ -32,7 +32,7 @@ namespace DBWedgeLib
         Task StartPairing();
         Task StopAsync();
         Task StopPairing();
-        Task Subscribe(DBWedgeDevice device);
+        Task Subscribe(DeviceParameters device);
         Task SetAddin(AddinParameters addin);
         /// <summary>
         /// One overload takes the address as text entered by the user, the other a Uri that is
@@ -41,13 +41,14 @@ namespace DBWedgeLib
         Task SetServerUrl(string userEnteredServerAddress);
         Task SetServerUrl(Uri url);
         Uri GetServerUrl();
+        AddinParameters GetAddin();
         List<DBWedgeDevice> GetDevices();
         List<DataSinkData> GetDataSinks();
         void SetDataSinks(List<DataSinkData> sinks);
         WedgeSettings GetSettings();
-        Task PauseDevice(DBWedgeDevice device);
-        Task ResumeDevice(DBWedgeDevice device);
-        Task RemoveDevice(DBWedgeDevice device);
+        Task PauseDevice(DeviceParameters device);
+        Task ResumeDevice(DeviceParameters device);
+        Task RemoveDevice(DeviceParameters device);
         void SaveDevice(DBWedgeDevice device);
         void RemoveDataSink(DataSinkData sink);
         void AddOrUpdateDataSink(DataSinkData sink);

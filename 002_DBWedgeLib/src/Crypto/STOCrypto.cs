@@ -14,7 +14,6 @@ using DBWedgeLib.Exceptions;
 using DBWedgeLib.Models;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SharedCore.Extensions;
 using SharedCore.Models.Parameters;
 
 namespace DBWedgeLib.Crypto

@@ -2,7 +2,6 @@
  * Holds the placeholder markers shared by data sink classes: names enclosed in percent signs, a
  * pattern that finds them, and the reserved names for data, device, timing and action details.
  */
-using DBWedgeLib.Services;
 using SharedCore;
 using SharedCore.Models.Parameters;
 using SharedCore.Models.Response;

@@ -1,7 +1,3 @@
-/*
- * Declares an exception type with the three usual constructors and no members beyond those it gets
- * from Exception.
- */
 using System;
 
 namespace DBWedgeLib.Exceptions
@@ -12,13 +8,17 @@ namespace DBWedgeLib.Exceptions
         {
         }
 
-        public End2EndException(string message) : base(message)
+        public End2EndException(string message)
+            : base(message)
         {
         }
 
-        public End2EndException(string message, System.Exception innerException) : base(message, innerException)
+        /// <summary>
+        /// Keeps the underlying failure as InnerException, so its stack trace is preserved.
+        /// </summary>
+        public End2EndException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
-
     }
 }

@@ -1,6 +1,5 @@
 /*
- * Declares the payload types for each notification and the interface that exposes only the
- * matching events, so consumers can subscribe but cannot raise them.
+ * Declares the payload types for each notification; IChangeNotifier.2.cs holds the interface.
  */
 using SharedCore.Models.Parameters;
 using SharedCore.Models.Response;
@@ -64,29 +63,4 @@ namespace DBWedgeLib.Infrastructure
     {}
 
     #endregion
-
-    /// <summary>
-    /// The Trigger methods that raise these events exist only on the internal ChangeNotifier class,
-    /// not on this interface.
-    /// </summary>
-    public interface IChangeNotifier
-    {
-        #region Event Subscriber
-
-        event EventHandler<LogArgs> LogEntry;
-
-        event EventHandler<DataArgs> DataReceived;
-
-        event EventHandler<PairingCodeArgs> PairingCode;
-
-        event EventHandler<DeviceSyncArgs> DeviceSync;
-
-        event EventHandler<FeedbackParameters> SendFeedback;
-
-        event EventHandler<ConnectionOpenedArgs> ConnectionOpened;
-        
-        event EventHandler<ConnectionClosedArgs> ConnectionClosed;
-
-        #endregion
-    }
 }

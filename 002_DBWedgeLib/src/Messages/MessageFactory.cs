@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using SharedCore.Models.Data;
 using SharedCore.Models.Parameters;
 using SharedCore.Models.Response;
 
