@@ -166,8 +166,9 @@ namespace DBWedgeLib
         Type        = "GETINFOMESSAGES",
         VersionCode = "O_0.1"
       };
+      var answer = _changeNotifier.WaitInfoMessages(2000);
       await SendAsync(data).ConfigureAwait(false);
-      return await _changeNotifier.WaitInfoMessages(2000).ConfigureAwait(false);
+      return await answer.ConfigureAwait(false);
     }
 
     public async Task SetAddin(AddinParameters addin)

@@ -78,8 +78,9 @@ namespace DBWedgeLib.Infrastructure
         private TaskCompletionSource<List<InfoMessageResponseData>> _infoMessagesSource = new TaskCompletionSource<List<InfoMessageResponseData>>();
 
         /// <summary>
-        /// Rejects zero or negative waits, then arms the timeout and returns the pending task; with
-        /// the default the awaiter gets the list passed to SetInfoMessages, or null after 2000 ms.
+        /// Rejects zero or negative waits, replaces an already completed source, then arms the
+        /// timeout and returns the pending task; with the default the awaiter gets the list passed
+        /// to SetInfoMessages afterwards, or null after 2000 ms.
         /// </summary>
         public Task<List<InfoMessageResponseData>> WaitInfoMessages(int maxWaitTimeMs = 2000)
         {
@@ -87,6 +88,10 @@ namespace DBWedgeLib.Infrastructure
             {
                 throw new ArgumentOutOfRangeException(nameof(maxWaitTimeMs),
                                                         $"{maxWaitTimeMs} can not be 0 or negative");
+            }
+            if (_infoMessagesSource.Task.IsCompleted)
+            {
+                _infoMessagesSource = new TaskCompletionSource<List<InfoMessageResponseData>>();
             }
             StartInfoTimeout(maxWaitTimeMs);
             return _infoMessagesSource.Task;

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using DBWedgeLib;
+using DBWedgeLib.Models;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RelayServer;
+using Xunit;
+
+// The key container stand-in keeps one key file for all wedges, as Windows keeps one container.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DBWedge.Tests
+{
+    /// <summary>A relay stand-in on a port of its own and a back end built as the web app builds it.</summary>
+    internal sealed class Backend : IAsyncDisposable
+    {
+        private readonly ServiceProvider _services;
+        private readonly HttpClient _http = new HttpClient();
+        public WebApplication Relay;
+        public readonly int Port = FreePort();
+        public readonly string SettingsFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "settings.dat");
+        public readonly string InfoMessagesFile;
+        public readonly IDBWedge Wedge;
+
+        public Backend()
+        {
+            InfoMessagesFile = Path.Combine(Path.GetDirectoryName(SettingsFile), "infomessages.json");
+            File.WriteAllText(InfoMessagesFile, "[]");
+            var services = new ServiceCollection();
+            services.AddLogging();
+            services.ConfigureEncryptedSettings<WedgeSettings>(SettingsFile);
+            services.AddDBWedgeLib();
+            _services = services.BuildServiceProvider();
+            Wedge = _services.GetRequiredService<IDBWedge>();
+            Wedge.GetSettings().ServerUrl = new Uri(RelayUrl);
+        }
+
+        public string RelayUrl => $"ws://127.0.0.1:{Port}/";
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static async Task<WebApplication> StartRelay(int port, string infoMessagesFile = "")
+        {
+            var relay = RelayServer.Relay.Create(new[] { "--urls", $"http://127.0.0.1:{port}", "--InfoMessagesFile", infoMessagesFile, "--Logging:LogLevel:Default", "Warning" });
+            await relay.StartAsync();
+            return relay;
+        }
+
+        public async Task<Backend> Connected()
+        {
+            Relay = await StartRelay(Port, InfoMessagesFile);
+            await Wedge.StartAsync();
+            await Eventually(async () => (await Addin())?["connected"]?.Value<int>() > 0);
+            return this;
+        }
+
+        /// <summary>What the relay keeps of this back end's add-in.</summary>
+        public async Task<JObject> Addin(int port = 0)
+        {
+            var addins = JArray.Parse(await _http.GetStringAsync($"http://127.0.0.1:{(port == 0 ? Port : port)}/addins"));
+            return addins.OfType<JObject>().SingleOrDefault(a => (string)a["addin"]?["AddinId"] == Wedge.GetAddin().AddinId);
+        }
+
+        public async Task<HttpResponseMessage> Post(string path, object body) =>
+            await _http.PostAsync($"http://127.0.0.1:{Port}{path}", new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+
+        public WedgeSettings SavedSettings() => new EncryptedSettings<WedgeSettings>(new WedgeSettings(), SettingsFile).Value;
+
+        public static async Task Eventually(Func<Task<bool>> condition, int timeoutMs = 30000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!await condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "condition not met in time");
+                await Task.Delay(100);
+            }
+        }
+
+        public static Task Eventually(Func<bool> condition, int timeoutMs = 30000) => Eventually(() => Task.FromResult(condition()), timeoutMs);
+
+        public async ValueTask DisposeAsync()
+        {
+            await Wedge.StopAsync();
+            await _services.DisposeAsync();
+            if (Relay != null)
+            {
+                await Relay.StopAsync();
+                await Relay.DisposeAsync();
+            }
+            _http.Dispose();
+        }
+    }
+
+    /// <summary>Collects what an event hands over, for checks from the test.</summary>
+    internal sealed class Seen<T>
+    {
+        private readonly List<T> _items = new List<T>();
+
+        public void Add(object sender, T item)
+        {
+            lock (_items)
+            {
+                _items.Add(item);
+            }
+        }
+
+        public List<T> Items
+        {
+            get
+            {
+                lock (_items)
+                {
+                    return _items.ToList();
+                }
+            }
+        }
+    }
+}
