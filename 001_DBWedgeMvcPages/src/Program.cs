@@ -1,12 +1,14 @@
 /*
  * The back end's start: settings from the file named by the configuration key SettingsFile, the
- * library's services, and MVC with the compiled _SinkList view, which the page at / holds. It
- * connects to the saved server address, or to the one in the configuration key ServerUrl, which
- * is then saved, and closes the connection on shutdown.
+ * library's services, MVC with the compiled _SinkList view, which the page at / holds, and the
+ * endpoint list's server side under /api/sinks. It connects to the saved server address, or to the
+ * one in the configuration key ServerUrl, which is then saved, and closes the connection on
+ * shutdown.
  */
 using System;
 using System.IO;
 using DBWedgeLib;
+using DBWedgeMvc;
 using DBWedgeLib.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -25,6 +27,7 @@ var app = builder.Build();
 app.MapRazorPages();
 
 var wedge = app.Services.GetRequiredService<IDBWedge>();
+app.MapSinkEndpoints(wedge);
 var serverUrl = app.Configuration["ServerUrl"];
 if (string.IsNullOrEmpty(serverUrl))
 {

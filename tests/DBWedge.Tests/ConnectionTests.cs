@@ -14,16 +14,14 @@ namespace DBWedge.Tests
     /// <summary>The connection, pairing, device, info message, add-in and server address jobs through the relay stand-in.</summary>
     public class ConnectionTests
     {
-        private static DeviceParameters Phone(string id) => new DeviceParameters { DeviceId = id, Password = "pw", DisplayName = "Phone " + id };
-
         private static string[] Ids(JToken list) => list.Select(t => (string)t).OrderBy(t => t).ToArray();
 
         [Fact]
         public async Task Connect_replays_the_addin_and_its_subscriptions_and_reconnects_after_the_server_came_back()
         {
             await using var backend = new Backend();
-            backend.Wedge.SaveDevice(new DBWedgeDevice(Phone("d1")));
-            backend.Wedge.SaveDevice(new DBWedgeDevice(Phone("d2")) { IsPaused = true });
+            backend.Wedge.SaveDevice(new DBWedgeDevice(Backend.Phone("d1")));
+            backend.Wedge.SaveDevice(new DBWedgeDevice(Backend.Phone("d2")) { IsPaused = true });
             var opened = new Seen<ConnectionOpenedArgs>();
             var closed = new Seen<ConnectionClosedArgs>();
             backend.Wedge.ConnectionOpened += opened.Add;
@@ -67,7 +65,7 @@ namespace DBWedge.Tests
             await backend.Wedge.StopPairing();
             await Backend.Eventually(() => codes.Items.Count == 2);
             Assert.Null(codes.Items[1].PairingCode);
-            var response = await backend.Post("/pair", new ConnectToParameters { ConnectionId = started.PairingCode, Device = Phone("d1") });
+            var response = await backend.Post("/pair", new ConnectToParameters { ConnectionId = started.PairingCode, Device = Backend.Phone("d1") });
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         }
 
@@ -82,13 +80,13 @@ namespace DBWedge.Tests
             await backend.Wedge.StartPairing();
             await Backend.Eventually(() => codes.Items.Count == 1);
 
-            (await backend.Post("/pair", new ConnectToParameters { ConnectionId = codes.Items[0].PairingCode, Device = Phone("d1") })).EnsureSuccessStatusCode();
+            (await backend.Post("/pair", new ConnectToParameters { ConnectionId = codes.Items[0].PairingCode, Device = Backend.Phone("d1") })).EnsureSuccessStatusCode();
             await Backend.Eventually(() => syncs.Items.Count == 1 && codes.Items.Count == 2);
             Assert.Equal(DeviceSyncArgs.DeviceAction.Add, syncs.Items[0].Action);
             Assert.Null(codes.Items[1].PairingCode);
             Assert.Equal("Phone d1", backend.SavedSettings().Devices.Single().DisplayName);
 
-            (await backend.Post("/unpair", new DisconnectFromParameters { Device = Phone("d1") })).EnsureSuccessStatusCode();
+            (await backend.Post("/unpair", new DisconnectFromParameters { Device = Backend.Phone("d1") })).EnsureSuccessStatusCode();
             await Backend.Eventually(() => syncs.Items.Count == 2);
             Assert.Equal(DeviceSyncArgs.DeviceAction.Remove, syncs.Items[1].Action);
             Assert.Empty(backend.Wedge.GetDevices());
@@ -99,11 +97,11 @@ namespace DBWedge.Tests
         public async Task Devices_are_paused_resumed_removed_and_subscribed_at_the_server()
         {
             await using var backend = new Backend();
-            backend.Wedge.SaveDevice(new DBWedgeDevice(Phone("d1")));
+            backend.Wedge.SaveDevice(new DBWedgeDevice(Backend.Phone("d1")));
             await backend.Connected();
             await Backend.Eventually(async () => Ids((await backend.Addin())["devices"]).SequenceEqual(new[] { "d1" }));
 
-            await backend.Wedge.PauseDevice(Phone("d1"));
+            await backend.Wedge.PauseDevice(Backend.Phone("d1"));
             await Backend.Eventually(async () => Ids((await backend.Addin())["paused"]).SequenceEqual(new[] { "d1" }));
             Assert.True(backend.SavedSettings().Devices.Single().IsPaused);
 
@@ -111,11 +109,11 @@ namespace DBWedge.Tests
             await Backend.Eventually(async () => !(await backend.Addin())["paused"].Any());
             Assert.False(backend.SavedSettings().Devices.Single().IsPaused);
 
-            await backend.Wedge.RemoveDevice(Phone("d1"));
+            await backend.Wedge.RemoveDevice(Backend.Phone("d1"));
             await Backend.Eventually(async () => !(await backend.Addin())["devices"].Any());
             Assert.Empty(backend.SavedSettings().Devices);
 
-            await backend.Wedge.Subscribe(Phone("d9"));
+            await backend.Wedge.Subscribe(Backend.Phone("d9"));
             await Backend.Eventually(async () => Ids((await backend.Addin())["devices"]).SequenceEqual(new[] { "d9" }));
         }
 
@@ -123,16 +121,16 @@ namespace DBWedge.Tests
         public async Task Locked_settings_refuse_pairing_and_device_changes()
         {
             await using var backend = new Backend();
-            backend.Wedge.SaveDevice(new DBWedgeDevice(Phone("d1")));
+            backend.Wedge.SaveDevice(new DBWedgeDevice(Backend.Phone("d1")));
             await backend.Connected();
             var codes = new Seen<PairingCodeArgs>();
             backend.Wedge.PairingCode += codes.Add;
             backend.Wedge.GetSettings().LockSettings("secret");
 
             await backend.Wedge.StartPairing();
-            await backend.Wedge.PauseDevice(Phone("d1"));
-            await backend.Wedge.RemoveDevice(Phone("d1"));
-            backend.Wedge.SaveDevice(new DBWedgeDevice(Phone("d2")));
+            await backend.Wedge.PauseDevice(Backend.Phone("d1"));
+            await backend.Wedge.RemoveDevice(Backend.Phone("d1"));
+            backend.Wedge.SaveDevice(new DBWedgeDevice(Backend.Phone("d2")));
             await backend.Wedge.GetInfoMessages();
 
             Assert.Empty(codes.Items);

@@ -9,11 +9,13 @@ using System.Text;
 using System.Threading.Tasks;
 using DBWedgeLib;
 using DBWedgeLib.Models;
+using DBWedgeLib.Models.DataSinks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RelayServer;
+using SharedCore.Models.Parameters;
 using Xunit;
 
 // The key container stand-in keeps one key file for all wedges, as Windows keeps one container.
@@ -24,7 +26,7 @@ namespace DBWedge.Tests
     /// <summary>A relay stand-in on a port of its own and a back end built as the web app builds it.</summary>
     internal sealed class Backend : IAsyncDisposable
     {
-        private readonly ServiceProvider _services;
+        public readonly ServiceProvider Services;
         private readonly HttpClient _http = new HttpClient();
         public WebApplication Relay;
         public readonly int Port = FreePort();
@@ -40,9 +42,38 @@ namespace DBWedge.Tests
             services.AddLogging();
             services.ConfigureEncryptedSettings<WedgeSettings>(SettingsFile);
             services.AddDBWedgeLib();
-            _services = services.BuildServiceProvider();
-            Wedge = _services.GetRequiredService<IDBWedge>();
+            Services = services.BuildServiceProvider();
+            Wedge = Services.GetRequiredService<IDBWedge>();
             Wedge.GetSettings().ServerUrl = new Uri(RelayUrl);
+        }
+
+        public static DeviceParameters Phone(string id) => new DeviceParameters { DeviceId = id, Password = "pw", DisplayName = "Phone " + id };
+
+        /// <summary>Connected, with the phone d1 paired and the given endpoints in place of the samples.</summary>
+        public async Task<Backend> ConnectedWithPhone(params DataSinkData[] endpoints)
+        {
+            Wedge.SaveDevice(new DBWedgeDevice(Phone("d1")));
+            Wedge.SetDataSinks(endpoints.ToList());
+            await Connected();
+            await Eventually(async () => (await Addin())["devices"].Any());
+            return this;
+        }
+
+        /// <summary>Publishes as the phone d1 does and returns the feedback to it once there are as many as expected.</summary>
+        public async Task<List<FeedbackParameters>> Publish(MessageParameters message, int expectedFeedback = 1)
+        {
+            message.UUID = Guid.NewGuid().ToString();
+            message.Device = Phone("d1");
+            message.Timestamp = new DateTime(2026, 12, 1, 8, 30, 0);
+            (await Post("/publish", message)).EnsureSuccessStatusCode();
+            List<FeedbackParameters> feedback = null;
+            await Eventually(async () =>
+            {
+                feedback = JsonConvert.DeserializeObject<List<FeedbackParameters>>(await _http.GetStringAsync($"http://127.0.0.1:{Port}/feedback"));
+                feedback = feedback.Where(f => f.UUID == message.UUID).ToList();
+                return feedback.Count >= expectedFeedback;
+            });
+            return feedback;
         }
 
         public string RelayUrl => $"ws://127.0.0.1:{Port}/";
@@ -98,7 +129,7 @@ namespace DBWedge.Tests
         public async ValueTask DisposeAsync()
         {
             await Wedge.StopAsync();
-            await _services.DisposeAsync();
+            await Services.DisposeAsync();
             if (Relay != null)
             {
                 await Relay.StopAsync();
@@ -106,6 +137,38 @@ namespace DBWedge.Tests
             }
             _http.Dispose();
         }
+    }
+
+    /// <summary>A SQLite database reached through unixODBC's SQLite3 driver.</summary>
+    internal sealed class Database
+    {
+        public readonly string ConnectionString = "Driver=SQLite3;Database=" + Path.Combine(Directory.CreateTempSubdirectory().FullName, "test.db");
+
+        public Database(params string[] statements)
+        {
+            foreach (var statement in statements)
+            {
+                Rows(statement);
+            }
+        }
+
+        public List<object[]> Rows(string sql)
+        {
+            using var connection = new System.Data.Odbc.OdbcConnection(ConnectionString);
+            connection.Open();
+            using var reader = new System.Data.Odbc.OdbcCommand(sql, connection).ExecuteReader();
+            var rows = new List<object[]>();
+            while (reader.Read())
+            {
+                var row = new object[reader.FieldCount];
+                reader.GetValues(row);
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        public OdbcDataSinkData Endpoint(string name, string sql, string supportedActions = null, bool paused = false) =>
+            new OdbcDataSinkData { Id = name, Name = name, ConnectionString = ConnectionString, SQLStatement = sql, SupportedActions = supportedActions, IsPaused = paused };
     }
 
     /// <summary>Collects what an event hands over, for checks from the test.</summary>

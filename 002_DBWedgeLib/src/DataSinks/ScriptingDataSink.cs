@@ -229,7 +229,13 @@ namespace DBWedgeLib.DataSinks
             {
                 throw new InvalidOperationException("Script file does not exist");
             }
-            return false;
+            // The command-line path fills the placeholders and answers with the script's output.
+            var powershellSettings = new ScriptingDataSinkData
+            {
+                Name = scriptingSettings.Name,
+                Script = "pwsh -NoProfile -NonInteractive -File " + CommandLineHelper.EscapeParameter(tmpPath) + " " + string.Join(" ", pattern.Select(e => e.Value))
+            };
+            return ExecuteCommandLine(powershellSettings, parameters);
         }
     }
 }
