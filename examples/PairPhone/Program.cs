@@ -3,7 +3,7 @@
  * from SettingsFile, the server address from ServerUrl), connects, starts pairing, prints the
  * pairing code, waits for the phone to sync, prints it and stops. With --Command devices it lists
  * the paired devices instead; pause, resume and remove change the one named by --DeviceId; info
- * prints the server's info messages.
+ * prints the server's info messages; newkey replaces the end-to-end key pair.
  */
 using System;
 using System.Linq;
@@ -51,6 +51,9 @@ switch (builder.Configuration["Command"])
         break;
     case "remove":
         await wedge.RemoveDevice(device);
+        break;
+    case "newkey":
+        await wedge.GenerateNewRSAKey();
         break;
     case "info":
         foreach (var message in await wedge.GetInfoMessages() ?? new())

@@ -2,7 +2,8 @@
  * Stand-in for the relay server that add-ins and scanning apps reach each other through; the real
  * server can't be had here. Add-ins connect by WebSocket at / and send the messages of
  * SharedCore.Models; the phone's part is played over plain HTTP (POST /pair, /unpair, /publish,
- * GET /feedback), and GET /addins shows what the relay keeps. Every answer is computed from what it
+ * GET /feedback), and GET /addins shows what the relay keeps. POST /publish?encrypt=true encrypts
+ * the message for each add-in with the certificate it sent, as a scanning app does. Every answer is computed from what it
  * received: the add-ins with their subscribed and paused devices, pairing codes, the feedback, and
  * the info messages of the JSON file given at start as InfoMessagesFile. State is kept in memory.
  */
@@ -12,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,6 +29,7 @@ namespace RelayServer
     public static class Relay
     {
         private const int PairingTimeoutSeconds = 120;
+        private static readonly JsonSerializerSettings IgnoreNulls = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
 
         public static WebApplication Create(string[] args)
         {
@@ -47,7 +50,7 @@ namespace RelayServer
             });
             app.MapPost("/pair", async context => await Answer(context, await state.PairAsync(await Read<ConnectToParameters>(context))));
             app.MapPost("/unpair", async context => await Answer(context, await state.UnpairAsync(await Read<DisconnectFromParameters>(context))));
-            app.MapPost("/publish", async context => await Answer(context, await state.PublishAsync(await Read<MessageParameters>(context))));
+            app.MapPost("/publish", async context => await Answer(context, await state.PublishAsync(await Read<MessageParameters>(context), context.Request.Query["encrypt"] == "true")));
             app.MapGet("/feedback", context => Answer(context, state.GetFeedback()));
             app.MapGet("/addins", context => Answer(context, state.GetAddins()));
             return app;
@@ -67,7 +70,32 @@ namespace RelayServer
                 return Task.CompletedTask;
             }
             context.Response.ContentType = "application/json";
-            return context.Response.WriteAsync(JsonConvert.SerializeObject(result, Formatting.Indented));
+            return context.Response.WriteAsync(JsonConvert.SerializeObject(result, Formatting.Indented, IgnoreNulls));
+        }
+
+        /// <summary>
+        /// The scanning app's part of end-to-end encryption: the data list as JSON under a random
+        /// AES-256 key and IV (CBC, PKCS7), and the key wrapped with RSA (PKCS#1 v1.5) under the
+        /// public key of the certificate the add-in sent.
+        /// </summary>
+        public static MessageParameters Encrypt(MessageParameters message, Addin addin)
+        {
+            using var aes = Aes.Create();
+            aes.KeySize = 256;
+            var cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message.Data)), aes.IV, PaddingMode.PKCS7);
+            using var certificate = X509CertificateLoader.LoadCertificate(Convert.FromBase64String(addin.PublicKey));
+            using var rsa = certificate.GetRSAPublicKey();
+            return new MessageParameters
+            {
+                Type = message.Type,
+                Device = message.Device,
+                UUID = message.UUID,
+                Timestamp = message.Timestamp,
+                Actions = message.Actions,
+                Options = message.Options,
+                EncryptedData = new EncryptedDataParameters { Cipher = Convert.ToBase64String(cipher), IV = Convert.ToBase64String(aes.IV) },
+                Addins = new List<AddinParameters> { new AddinParameters { AddinId = addin.AddinId, Key = Convert.ToBase64String(rsa.Encrypt(aes.Key, RSAEncryptionPadding.Pkcs1)) } }
+            };
         }
 
         private sealed class Connection
@@ -257,7 +285,7 @@ namespace RelayServer
                 return new { addins = entries.Count };
             }
 
-            public async Task<object> PublishAsync(MessageParameters message)
+            public async Task<object> PublishAsync(MessageParameters message, bool encrypt)
             {
                 List<AddinEntry> entries;
                 lock (_lock)
@@ -266,11 +294,14 @@ namespace RelayServer
                     entries = _addins.Values.Where(e => e.Devices.Contains(deviceId) && !e.Paused.Contains(deviceId)).ToList();
                 }
                 message.Type = "PUBLISH";
+                var sent = new List<MessageParameters>();
                 foreach (var entry in entries)
                 {
-                    await SendToAsync(entry, message);
+                    var forAddin = encrypt && !string.IsNullOrEmpty(entry.Addin?.PublicKey) ? Encrypt(message, entry.Addin) : message;
+                    await SendToAsync(entry, forAddin);
+                    sent.Add(forAddin);
                 }
-                return new { addins = entries.Count };
+                return new { addins = entries.Count, messages = sent };
             }
 
             /// <summary>The server going away drops its add-ins' connections.</summary>
@@ -313,7 +344,7 @@ namespace RelayServer
 
             private static async Task SendAsync(Connection connection, object message)
             {
-                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message));
+                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message, IgnoreNulls));
                 await connection.SendLock.WaitAsync();
                 try
                 {

@@ -23,28 +23,52 @@ using Xunit;
 
 namespace DBWedge.Tests
 {
+    internal static class TestMachine
+    {
+        /// <summary>The key container stand-in keeps its files under the local application data
+        /// folder; the tests get one of their own, apart from the user's.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseOwnDataFolder() =>
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+    }
+
     /// <summary>A relay stand-in on a port of its own and a back end built as the web app builds it.</summary>
     internal sealed class Backend : IAsyncDisposable
     {
-        public readonly ServiceProvider Services;
+        public ServiceProvider Services;
         private readonly HttpClient _http = new HttpClient();
         public WebApplication Relay;
         public readonly int Port = FreePort();
         public readonly string SettingsFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "settings.dat");
         public readonly string InfoMessagesFile;
-        public readonly IDBWedge Wedge;
+        public IDBWedge Wedge;
 
         public Backend()
         {
             InfoMessagesFile = Path.Combine(Path.GetDirectoryName(SettingsFile), "infomessages.json");
             File.WriteAllText(InfoMessagesFile, "[]");
+            Build();
+            Wedge.GetSettings().ServerUrl = new Uri(RelayUrl);
+        }
+
+        private void Build()
+        {
             var services = new ServiceCollection();
             services.AddLogging();
             services.ConfigureEncryptedSettings<WedgeSettings>(SettingsFile);
             services.AddDBWedgeLib();
             Services = services.BuildServiceProvider();
             Wedge = Services.GetRequiredService<IDBWedge>();
-            Wedge.GetSettings().ServerUrl = new Uri(RelayUrl);
+        }
+
+        /// <summary>Stops the back end and starts it anew on the same settings file.</summary>
+        public async Task Restart()
+        {
+            await Wedge.StopAsync();
+            await Services.DisposeAsync();
+            Build();
+            await Wedge.StartAsync();
+            await Eventually(async () => (await Addin())?["connected"]?.Value<int>() > 0);
         }
 
         public static DeviceParameters Phone(string id) => new DeviceParameters { DeviceId = id, Password = "pw", DisplayName = "Phone " + id };
@@ -60,17 +84,27 @@ namespace DBWedge.Tests
         }
 
         /// <summary>Publishes as the phone d1 does and returns the feedback to it once there are as many as expected.</summary>
-        public async Task<List<FeedbackParameters>> Publish(MessageParameters message, int expectedFeedback = 1)
+        public async Task<List<FeedbackParameters>> Publish(MessageParameters message, int expectedFeedback = 1, bool encrypt = false)
+        {
+            (await Post(encrypt ? "/publish?encrypt=true" : "/publish", FromPhone(message))).EnsureSuccessStatusCode();
+            return await Feedback(message.UUID, expectedFeedback);
+        }
+
+        public static MessageParameters FromPhone(MessageParameters message)
         {
             message.UUID = Guid.NewGuid().ToString();
             message.Device = Phone("d1");
             message.Timestamp = new DateTime(2026, 12, 1, 8, 30, 0);
-            (await Post("/publish", message)).EnsureSuccessStatusCode();
+            return message;
+        }
+
+        public async Task<List<FeedbackParameters>> Feedback(string uuid, int expectedFeedback)
+        {
             List<FeedbackParameters> feedback = null;
             await Eventually(async () =>
             {
                 feedback = JsonConvert.DeserializeObject<List<FeedbackParameters>>(await _http.GetStringAsync($"http://127.0.0.1:{Port}/feedback"));
-                feedback = feedback.Where(f => f.UUID == message.UUID).ToList();
+                feedback = feedback.Where(f => f.UUID == uuid).ToList();
                 return feedback.Count >= expectedFeedback;
             });
             return feedback;
