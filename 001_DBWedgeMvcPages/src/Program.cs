@@ -24,6 +24,7 @@ builder.Services.AddDBWedgeLib();
 builder.Services.AddRazorPages();
 
 var app = builder.Build();
+app.UseStaticFiles();
 app.MapRazorPages();
 
 var wedge = app.Services.GetRequiredService<IDBWedge>();

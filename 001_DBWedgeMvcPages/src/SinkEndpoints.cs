@@ -1,8 +1,10 @@
 /*
  * The server side of the endpoint list page: the configured entries over IDBWedge as JSON. Bodies
  * are read with Newtonsoft so that DataSinkDataConverter picks the endpoint type from "Type".
- * While the settings are locked IDBWedge refuses every change and lists safe copies.
+ * While the settings are locked IDBWedge refuses every change and lists safe copies. Error log
+ * entries about an endpoint are kept for it under /api/errors until cleared.
  */
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -35,6 +37,22 @@ namespace DBWedgeMvc
             app.MapPost("/api/sinks/{id}/pause", context => Change(context, wedge, wedge.PauseDataSink));
             app.MapPost("/api/sinks/{id}/resume", context => Change(context, wedge, wedge.ResumeDatasink));
             app.MapDelete("/api/sinks/{id}", context => Change(context, wedge, wedge.RemoveDataSink));
+
+            // An error log entry about an endpoint shows at that endpoint until it is cleared.
+            var errors = new ConcurrentDictionary<string, string>();
+            wedge.LogEntry += (sender, entry) =>
+            {
+                if (entry.IsError && entry.AffectedId != null)
+                {
+                    errors[entry.AffectedId] = entry.Message;
+                }
+            };
+            app.MapGet("/api/errors", context => Answer(context, errors));
+            app.MapDelete("/api/errors/{id}", context =>
+            {
+                errors.TryRemove((string)context.Request.RouteValues["id"], out _);
+                return Answer(context, errors);
+            });
         }
 
         private static Task Change(HttpContext context, IDBWedge wedge, System.Action<DataSinkData> change)
