@@ -92,7 +92,7 @@ namespace DBWedge.Tests
             Click("demoDbV1_5", ".fileLocation");
             var box = browser.FindElement(By.Id("fileLocationContainer"));
             Assert.True(box.Displayed);
-            Assert.Equal("%ProgramData%/CYVAVEL/Scan-IT to Office Tools/SDBC_Sample.mdb", browser.FindElement(By.Id("fileLocation")).GetAttribute("value"));
+            Assert.Equal(wedge.GetDataSinks().Single(s => s.Id == "demoDbV1_5").FileLocation, browser.FindElement(By.Id("fileLocation")).GetAttribute("value"));
             box.FindElement(By.CssSelector(".notificationClose")).Click();
             Assert.False(box.Displayed);
 
