@@ -91,7 +91,14 @@ namespace DBWedgeLib
           await Subscribe(device).ConfigureAwait(false);
           if (device.IsPaused)
           {
-            await PauseDevice(device).ConfigureAwait(false);
+            // Sent as is, since PauseDevice refuses while the settings are locked and the stored
+            // device is paused already.
+            await SendAsync(new DeviceStatusParameters
+            {
+              Type   = "PAUSE",
+              Device = device,
+              Addin  = _config.Addin.ToParametersWithoutPublicKeyData()
+            }).ConfigureAwait(false);
           }
         }
       }

@@ -37,7 +37,8 @@ namespace DBWedgeLib
 
     /// <summary>
     /// Completes once the socket is open; receiving continues in the background via Listen, which
-    /// calls Connect again after any receive failure.
+    /// calls Connect again after a receive failure or a close by the server, unless Close ended
+    /// the link.
     /// </summary>
     public async Task Connect()
     {
@@ -125,8 +126,14 @@ namespace DBWedgeLib
     /// </summary>
     private async Task Listen()
     {
+      // The client this listener was started for: once Close has cleared the field, or a new
+      // Connect has replaced it, the link was ended on purpose and is not reopened from here.
+      var websocketClient = _websocketClient;
       var buffer = new byte[1024];
       var sb = new StringBuilder();
+      // Keeps the bytes of a character split between two reads until the rest arrives.
+      var decoder = Encoding.UTF8.GetDecoder();
+      var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
       try
       {
@@ -136,16 +143,20 @@ namespace DBWedgeLib
 
           if (result.MessageType == WebSocketMessageType.Close)
           {
-            if (_websocketClient != null)
+            if (_websocketClient == websocketClient)
             {
               await _websocketClient.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).ConfigureAwait(false);
+
+              // Closed by the server: reported and reopened as after a receive failure.
+              _changeNotifier.TriggerErrorLogEntry(this, new LogArgs() { Message = "Connection closed" });
+              _changeNotifier.TriggerConnectionClosed(this, new ConnectionClosedArgs());
+              Connect();
+              return;
             }
           }
           else
           {
-            // Decoding each 1024-byte frame on its own can split a multibyte UTF-8 character
-            // across two reads.
-            sb.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+            sb.Append(chars, 0, decoder.GetChars(buffer, 0, result.Count, chars, 0, result.EndOfMessage));
             if (result.EndOfMessage)
             {
               var jsonData = sb.ToString();
@@ -161,7 +172,15 @@ namespace DBWedgeLib
               else
               {
                 // handle (might have a delay in case of requests)
-                _messageFactory.HandleMessage(jsonData);
+                try
+                {
+                  _messageFactory.HandleMessage(jsonData);
+                }
+                catch (Exception e)
+                {
+                  // One message that can not be handled is skipped; the link stays open.
+                  _logger.LogError(e, "Error handling websocket message");
+                }
 
                 sb.Clear();
               }
@@ -177,7 +196,10 @@ namespace DBWedgeLib
         _changeNotifier.TriggerConnectionClosed(this, new ConnectionClosedArgs());
 
         // Not awaited; the reconnect runs detached from this listener.
-        Connect();
+        if (_websocketClient == websocketClient)
+        {
+          Connect();
+        }
 
         // _webSocketClient dead -> restart
       }
@@ -188,7 +210,10 @@ namespace DBWedgeLib
         _changeNotifier.TriggerErrorLogEntry(this, new LogArgs() { Message = "Connection closed" });
         _changeNotifier.TriggerConnectionClosed(this, new ConnectionClosedArgs());
 
-        Connect();
+        if (_websocketClient == websocketClient)
+        {
+          Connect();
+        }
       }
     }
 
@@ -203,7 +228,7 @@ namespace DBWedgeLib
     private async Task SendAsync(string data)
     {
       // Data is silently dropped when the socket is not open.
-      if (_websocketClient.State == WebSocketState.Open)
+      if (_websocketClient?.State == WebSocketState.Open)
       {
         _logger.LogDebug("Sending data: " + data);
 
@@ -214,26 +239,36 @@ namespace DBWedgeLib
 
     public async Task Close()
     {
-      if (_websocketClient != null)
+      // Cleared first, so the listener sees that this close is intended.
+      var websocketClient = _websocketClient;
+      _websocketClient = null;
+      if (websocketClient != null)
       {
-        if (_websocketClient.State == WebSocketState.Open)
+        if (websocketClient.State == WebSocketState.Open)
         {
           // Close client
-          await _websocketClient.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).ConfigureAwait(false);
+          await websocketClient.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).ConfigureAwait(false);
         }
 
         // Remove old connection
-        _websocketClient.Dispose();
+        websocketClient.Dispose();
       }
     }
 
     /// <summary>
-    /// async void: the caller cannot wait for the close to finish, and exceptions from it are not
-    /// observed.
+    /// async void: the caller cannot wait for the close to finish, so a failing close is logged
+    /// here rather than thrown.
     /// </summary>
     public async void Dispose()
     {
-      await Close().ConfigureAwait(false);
+      try
+      {
+        await Close().ConfigureAwait(false);
+      }
+      catch (Exception e)
+      {
+        _logger.LogWarning(e, "Error closing websocket connection");
+      }
     }
   }
 }

@@ -118,6 +118,7 @@ namespace DBWedgeLib
                 _logger.LogInformation(msg);
                 _changeNotifier.TriggerLogEntry(this, new LogArgs { Message = msg });
 
+                _websocketConnection?.Dispose();
                 _websocketConnection = new ClientWebSocket();
                 await _websocketConnection.ConnectAsync(uri, CancellationToken.None).ConfigureAwait(false);
                 _reconnects = 0;
@@ -222,6 +223,9 @@ namespace DBWedgeLib
         private async Task ReceiveLoopAsync()
         {
             var cancellationToken = ReceiveLoopTokenSource.Token;
+            // Kept for the cleanup, which must not stop or dispose what a later Connect made.
+            var transmitLoopTokenSource = TransmitLoopTokenSource;
+            var websocketConnection = _websocketConnection;
             var sb = new StringBuilder();
 
             try
@@ -229,6 +233,10 @@ namespace DBWedgeLib
                 // Each ReceiveAsync fills at most 4096 bytes, so longer messages arrive as several
                 // fragments gathered in sb until EndOfMessage.
                 var buffer = WebSocket.CreateClientBuffer(4096, 4096);
+                // Keeps the bytes of a character split between two fragments until the rest
+                // arrives.
+                var decoder = Encoding.UTF8.GetDecoder();
+                var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Array.Length)];
                 while (_websocketConnection != null &&
                         _websocketConnection.State != WebSocketState.Closed &&
                         !cancellationToken.IsCancellationRequested
@@ -243,14 +251,14 @@ namespace DBWedgeLib
                         receiveResult.MessageType == WebSocketMessageType.Close)
                     {
                         _logger.LogDebug("\nAcknowledging Close frame received from server");
-                        TransmitLoopTokenSource.Cancel();
+                        transmitLoopTokenSource.Cancel();
                         await _websocketConnection.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "Acknowledge Close frame", CancellationToken.None).ConfigureAwait(false);
                     }
 
                     if (receiveResult.MessageType != WebSocketMessageType.Close &&
                         _websocketConnection.State == WebSocketState.Open)
                     {
-                        sb.Append(Encoding.UTF8.GetString(buffer.Array, 0, receiveResult.Count));
+                        sb.Append(chars, 0, decoder.GetChars(buffer.Array, 0, receiveResult.Count, chars, 0, receiveResult.EndOfMessage));
                         if (receiveResult.EndOfMessage)
                         {
                             var msg = sb.ToString();
@@ -263,7 +271,16 @@ namespace DBWedgeLib
                             }
                             else
                             {
-                                _messageFactory.HandleMessage(msg);
+                                try
+                                {
+                                    _messageFactory.HandleMessage(msg);
+                                }
+                                catch (Exception ex)
+                                {
+                                    // One message that can not be handled is skipped; the link
+                                    // stays open.
+                                    _logger.LogError(ex, $"Error in {nameof(ReceiveLoopAsync)}");
+                                }
                                 sb.Clear();
                             }
                         }
@@ -307,12 +324,9 @@ namespace DBWedgeLib
                 _changeNotifier.TriggerErrorLogEntry(this, new LogArgs { Message = "Connection closed" });
                 _changeNotifier.TriggerConnectionClosed(this, new ConnectionClosedArgs());
                 _changeNotifier.TriggerPairingCode(this, new PairingCodeArgs() { PairingCode = null, Timeout = 0 });
-                TransmitLoopTokenSource.Cancel();
-                if (_websocketConnection != null)
-                {
-                    _websocketConnection.Dispose();
-                    _websocketConnection = null;
-                }
+                transmitLoopTokenSource.Cancel();
+                websocketConnection?.Dispose();
+                Interlocked.CompareExchange(ref _websocketConnection, null, websocketConnection);
             }
         }
 
@@ -384,12 +398,19 @@ namespace DBWedgeLib
 
         /// <summary>
         /// Being async void, it returns to the caller at the first await, before Close has
-        /// finished.
+        /// finished, so a failing close is logged here rather than thrown.
         /// </summary>
         public async void Dispose()
         {
             _logger.LogWarning("Disposing WebsocketClient");
-            await Close().ConfigureAwait(false);
+            try
+            {
+                await Close().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogWarning(ex, $"Error in {nameof(Dispose)}");
+            }
         }
     }
 }

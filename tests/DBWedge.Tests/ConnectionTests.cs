@@ -37,6 +37,8 @@ namespace DBWedge.Tests
             await Backend.Eventually(Replayed);
             Assert.Single(opened.Items);
 
+            // Locked settings still pause the stored paused device again at the new server.
+            backend.Wedge.GetSettings().LockSettings("secret");
             await backend.Relay.StopAsync();
             await backend.Relay.DisposeAsync();
             await Backend.Eventually(() => closed.Items.Count == 1);

@@ -33,17 +33,19 @@ namespace DBWedge.Tests
             var db = new Database("CREATE TABLE scans (qty, barcode TEXT, device TEXT, name TEXT, action TEXT, acquired, alldata TEXT)");
             var endpoint = db.Endpoint("Scans", "INSERT INTO scans VALUES (%Qty%, %barcode%, %$DEVICEID%, %$DEVICENAME%, %$ACTION%, %$ACQUISITIONTIME%, %$ALL%)", "store");
             await using var backend = await new Backend().ConnectedWithPhone(endpoint);
+            // Longer than one 4096-byte fragment, with three-byte characters across its boundaries.
+            var barcode = "4711" + new string('€', 3000);
 
             var feedback = await backend.Publish(new MessageParameters
             {
-                Data = new List<DataParameters> { Item("Barcode", "4711"), Item("Qty", "2.5", "text/x.number") },
+                Data = new List<DataParameters> { Item("Barcode", barcode), Item("Qty", "2.5", "text/x.number") },
                 Actions = new List<string> { "store" }
             });
 
             Assert.Equal(("SUCCESS", "SDBC-SUCCESS-001", "Scans"), (feedback.Single().FeedbackType, feedback.Single().Code, feedback.Single().Source));
             var row = db.Rows("SELECT typeof(qty), qty, barcode, device, name, action, acquired IS NOT NULL, alldata FROM scans").Single();
-            Assert.Equal(new object[] { "real", 2.5, "4711", "d1", "Phone d1", "store", 1 }, row.Take(7).Select(v => v is long l ? (int)l : v));
-            Assert.Contains("\"value\":\"4711\"", (string)row[7]);
+            Assert.Equal(new object[] { "real", 2.5, barcode, "d1", "Phone d1", "store", 1 }, row.Take(7).Select(v => v is long l ? (int)l : v));
+            Assert.Contains("\"value\":\"" + barcode + "\"", (string)row[7]);
         }
 
         [Fact]
@@ -116,6 +118,7 @@ namespace DBWedge.Tests
             Assert.EndsWith(".jpg", lines[1]);
             Assert.Equal("5", lines[2].Trim());
             Assert.False(File.Exists(lines[1].Substring("image=".Length)));
+            Assert.False(File.Exists(Path.ChangeExtension(lines[1].Substring("image=".Length), ".tmp")));
         }
 
         [Fact]

@@ -57,7 +57,8 @@ namespace DBWedge.Tests
                 { ""type"": ""ODBC"", ""Id"": ""o"", ""SQLStatement"": ""SELECT 1"", ""RequiredActions"": ""print"" },
                 { ""Type"": ""SCRIPT"", ""Id"": ""s"", ""Script"": ""run"", ""SupportedActions"": ""label"", ""RequiredActions"": ""print"" },
                 { ""type"": ""GROUP"", ""Id"": "" "" },
-                { ""type"": ""odbc"", ""Id"": ""x"" }]");
+                { ""type"": ""odbc"", ""Id"": ""x"" },
+                { ""Id"": ""untyped"" }]");
 
             var odbc = Assert.IsType<OdbcDataSinkData>(sinks[0]);
             Assert.Equal(("SELECT 1", "print"), (odbc.SQLStatement, odbc.SupportedActions));
@@ -66,6 +67,7 @@ namespace DBWedge.Tests
             Assert.IsType<GroupDataSinkData>(sinks[2]);
             Assert.True(Guid.TryParse(sinks[2].Id, out _));
             Assert.Equal(typeof(DataSinkData), sinks[3].GetType());
+            Assert.Equal((typeof(DataSinkData), "untyped"), (sinks[4].GetType(), sinks[4].Id));
         }
     }
 }

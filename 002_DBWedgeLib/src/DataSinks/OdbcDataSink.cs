@@ -139,8 +139,8 @@ namespace DBWedgeLib.DataSinks
                 catch (OdbcException ex)
                 {
                     _logger.LogError(ex, "Error executing sink '" + settings.Name + "' with data from device '" +
-                                         messageParameters.Device.DisplayName + "' (Device ID: " +
-                                         messageParameters.Device.DeviceId + ")");
+                                         messageParameters.Device?.DisplayName + "' (Device ID: " +
+                                         messageParameters.Device?.DeviceId + ")");
                     var dataJson = "Data: " + JsonConvert.SerializeObject(messageParameters.Data);
                     // Caps the logged data, so an 8000-character string keeps its first 5001
                     // characters followed by " ...".
@@ -213,8 +213,8 @@ namespace DBWedgeLib.DataSinks
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Error executing sink '" + settings.Name + "' with data from device '" +
-                                         messageParameters.Device.DisplayName + "' (Device ID: " +
-                                         messageParameters.Device.DeviceId + ")");
+                                         messageParameters.Device?.DisplayName + "' (Device ID: " +
+                                         messageParameters.Device?.DeviceId + ")");
                     var dataJson = "Data: " + JsonConvert.SerializeObject(messageParameters.Data);
                     if (dataJson.Length > 5000)
                     {

@@ -74,145 +74,153 @@ namespace DBWedgeLib.DataSinks
             // process has finished, so the script can still read them.
             var base64imagesToDelete = new List<string>();
 
-            foreach (var match in pattern)
+            try
             {
-                switch (match.ToString())
+                foreach (var match in pattern)
                 {
-                    case _allIdentifier:
-                        // The all-data placeholder gets the whole field list as one JSON string,
-                        // escaped as a single argument.
-                        script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(JsonConvert.SerializeObject(parameters.Data)));
-                        break;
-                    case _deviceIdIdentifier:
-                        script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters.Device?.DeviceId));
-                        break;
-                    case _deviceNameIdentifier:
-                        script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters.Device?.DisplayName));
-                        break;
-                    case _sendTimeIdentifier:
-                    case _aquisitionTimeIdentifier:
-                        script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters?.Timestamp.ToString()));
-                        break;
-                    case _receiveTimeIdentifier:
-                        var now = DateTime.Now; // truncate milliseconds
-                        // Subtracting Ticks modulo TicksPerSecond drops the fraction of a second:
-                        // at 10:15:30.734 the remainder is 7,340,000 ticks, leaving 10:15:30.000.
-                        now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
-                        script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(now.ToString()));
-                        break;
-                    case _requiredActionIdentifier:
-                        // Only the first requested action is used; with a null or empty action
-                        // list the placeholder becomes an empty string.
-                        script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters.Actions?.ElementAtOrDefault(0) ?? string.Empty));
-                        break;
-
-                    default:
-                        // Field names match placeholders without regard to case, so %Barcode% is
-                        // filled from a field named barcode; SingleOrDefault throws
-                        // InvalidOperationException if two fields differ only in case.
-                        var data = parameters.Data.Where(e => string.Equals($"%{e.Name}%", match.ToString(), StringComparison.OrdinalIgnoreCase)).SingleOrDefault();
-                        if (data == null)
-                        {
-                            // An unknown placeholder aborts the run before any process is started.
-                            throw new ArgumentException($"Expected datafield not found in field collection: {match.ToString()}");
-                        }
-
-                        // A field that carries a save error rethrows that exception, so the script
-                        // never runs with that field.
-                        if (data.SaveError is Exception ex)
-                        {
-                            throw ex;
-                        }
-                        if (data.DataType == "image/jpeg")
-                        {
-                            // create a temporary image file that will be deleted after the shell script executes
-                            var imageBytes = Convert.FromBase64String(data.Value);
-                            // The temp name keeps its random stem and only its extension changes,
-                            // so tmp4A2B.tmp becomes tmp4A2B.jpg.
-                            string imagePath = Path.GetTempFileName().Replace(".tmp", ".jpg"); // Assign new file name. 
-                            File.WriteAllBytes(imagePath, imageBytes); // Replace the file content.
-                            // The script receives the file path instead of the base64 text, which
-                            // keeps long image data out of the command line.
-                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(imagePath));
-                            base64imagesToDelete.Add(imagePath);
-                        }
-                        else if (data.DataType == "image" && data.Value == "")
-                        {
-                            // Write empty value when image data is not in v2 format (aka. not scanned) to avoid exception being thrown
-                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(data.Value));
-                        }
-                        else
-                        {
-                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(data.Value));
-                        }
-                        break;
-
-                }
-            }
-
-            // SplitArgs breaks the filled line into tokens; the first token is the program and the
-            // rest are its arguments.
-            IEnumerable<string> split = CommandLineHelper.SplitArgs(script);
-
-            // ElementAt(0) throws ArgumentOutOfRangeException when the split yields no tokens.
-            string processName = split.ElementAt(0);
-            List<string> processArguments = split.Skip(1).ToList();
-
-
-            // Blocking on Result waits until the process exits, so the output read below is
-            // complete and the calling thread is held for the whole run.
-            var result = Command.Run(processName, processArguments).Result;
-
-            // In MedallionShell, Success means the process exited with code zero.
-            if (result.Success)
-            {
-                // Output that is empty or only whitespace sends no feedback.
-                if (!string.IsNullOrWhiteSpace(result.StandardOutput))
-                {
-                    var feedbackParameters = new FeedbackParameters
+                    switch (match.ToString())
                     {
-                        Type = "FEEDBACK",
-                        FeedbackType = "INFO",
-                        FeedbackData = result.StandardOutput,
-                        Source = scriptingSettings.Name,
-                        Device = parameters.Device,
-                        UUID = parameters.UUID
-                    };
-                    _changeNotifier.TriggerSendFeedback(this, feedbackParameters);
+                        case _allIdentifier:
+                            // The all-data placeholder gets the whole field list as one JSON string,
+                            // escaped as a single argument.
+                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(JsonConvert.SerializeObject(parameters.Data)));
+                            break;
+                        case _deviceIdIdentifier:
+                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters.Device?.DeviceId));
+                            break;
+                        case _deviceNameIdentifier:
+                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters.Device?.DisplayName));
+                            break;
+                        case _sendTimeIdentifier:
+                        case _aquisitionTimeIdentifier:
+                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters?.Timestamp.ToString()));
+                            break;
+                        case _receiveTimeIdentifier:
+                            var now = DateTime.Now; // truncate milliseconds
+                            // Subtracting Ticks modulo TicksPerSecond drops the fraction of a second:
+                            // at 10:15:30.734 the remainder is 7,340,000 ticks, leaving 10:15:30.000.
+                            now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(now.ToString()));
+                            break;
+                        case _requiredActionIdentifier:
+                            // Only the first requested action is used; with a null or empty action
+                            // list the placeholder becomes an empty string.
+                            script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(parameters.Actions?.ElementAtOrDefault(0) ?? string.Empty));
+                            break;
+
+                        default:
+                            // Field names match placeholders without regard to case, so %Barcode% is
+                            // filled from a field named barcode; SingleOrDefault throws
+                            // InvalidOperationException if two fields differ only in case.
+                            var data = parameters.Data.Where(e => string.Equals($"%{e.Name}%", match.ToString(), StringComparison.OrdinalIgnoreCase)).SingleOrDefault();
+                            if (data == null)
+                            {
+                                // An unknown placeholder aborts the run before any process is started.
+                                throw new ArgumentException($"Expected datafield not found in field collection: {match.ToString()}");
+                            }
+
+                            // A field that carries a save error rethrows that exception, so the script
+                            // never runs with that field.
+                            if (data.SaveError is Exception ex)
+                            {
+                                throw ex;
+                            }
+                            if (data.DataType == "image/jpeg")
+                            {
+                                // create a temporary image file that will be deleted after the shell script executes
+                                var imageBytes = Convert.FromBase64String(data.Value);
+                                // The temp name keeps its random stem and only its extension changes,
+                                // so tmp4A2B.tmp becomes tmp4A2B.jpg.
+                                string tempPath = Path.GetTempFileName();
+                                string imagePath = tempPath.Replace(".tmp", ".jpg"); // Assign new file name. 
+                                File.Move(tempPath, imagePath, true); // The empty .tmp file becomes the image file.
+                                File.WriteAllBytes(imagePath, imageBytes); // Replace the file content.
+                                // The script receives the file path instead of the base64 text, which
+                                // keeps long image data out of the command line.
+                                script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(imagePath));
+                                base64imagesToDelete.Add(imagePath);
+                            }
+                            else if (data.DataType == "image" && data.Value == "")
+                            {
+                                // Write empty value when image data is not in v2 format (aka. not scanned) to avoid exception being thrown
+                                script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(data.Value));
+                            }
+                            else
+                            {
+                                script = script.Replace(match.ToString(), CommandLineHelper.EscapeParameter(data.Value));
+                            }
+                            break;
+
+                    }
                 }
-            }
-            else
-            {
-                // A failing script with empty standard error is neither logged nor reported; only
-                // the false return value signals it.
-                if (!string.IsNullOrWhiteSpace(result.StandardError))
+
+                // SplitArgs breaks the filled line into tokens; the first token is the program and the
+                // rest are its arguments.
+                IEnumerable<string> split = CommandLineHelper.SplitArgs(script);
+
+                // ElementAt(0) throws ArgumentOutOfRangeException when the split yields no tokens.
+                string processName = split.ElementAt(0);
+                List<string> processArguments = split.Skip(1).ToList();
+
+
+                // Blocking on Result waits until the process exits, so the output read below is
+                // complete and the calling thread is held for the whole run.
+                var result = Command.Run(processName, processArguments).Result;
+
+                // In MedallionShell, Success means the process exited with code zero.
+                if (result.Success)
                 {
-                    var message = $"Script execution failed on {scriptingSettings.Name}: {result.StandardError}";
-                    _logger.LogError(message);
-                    _changeNotifier.TriggerErrorLogEntry(this, new LogArgs() { Message = message, Source = parameters.Device?.DisplayName });
-
-                    var feedbackParameters = new FeedbackParameters
+                    // Output that is empty or only whitespace sends no feedback.
+                    if (!string.IsNullOrWhiteSpace(result.StandardOutput))
                     {
-                        Type = "FEEDBACK",
-                        FeedbackType = "ERROR",
-                        FeedbackData = result.StandardError,
-                        Code = "SDBC-INSERTERROR-001",
-                        Source = scriptingSettings.Name,
-                        Device = parameters.Device,
-                        UUID = parameters.UUID
-                    };
-                    _changeNotifier.TriggerSendFeedback(this, feedbackParameters);
+                        var feedbackParameters = new FeedbackParameters
+                        {
+                            Type = "FEEDBACK",
+                            FeedbackType = "INFO",
+                            FeedbackData = result.StandardOutput,
+                            Source = scriptingSettings.Name,
+                            Device = parameters.Device,
+                            UUID = parameters.UUID
+                        };
+                        _changeNotifier.TriggerSendFeedback(this, feedbackParameters);
+                    }
+                }
+                else
+                {
+                    // A failing script with empty standard error is neither logged nor reported; only
+                    // the false return value signals it.
+                    if (!string.IsNullOrWhiteSpace(result.StandardError))
+                    {
+                        var message = $"Script execution failed on {scriptingSettings.Name}: {result.StandardError}";
+                        _logger.LogError(message);
+                        _changeNotifier.TriggerErrorLogEntry(this, new LogArgs() { Message = message, Source = parameters.Device?.DisplayName });
+
+                        var feedbackParameters = new FeedbackParameters
+                        {
+                            Type = "FEEDBACK",
+                            FeedbackType = "ERROR",
+                            FeedbackData = result.StandardError,
+                            Code = "SDBC-INSERTERROR-001",
+                            Source = scriptingSettings.Name,
+                            Device = parameters.Device,
+                            UUID = parameters.UUID
+                        };
+                        _changeNotifier.TriggerSendFeedback(this, feedbackParameters);
+                    }
+                }
+
+                // The caller gets the exit status whether or not feedback was sent.
+                return result.Success;
+            }
+            finally
+            {
+                // clean up leftover images from base64encoding, also when a later field or the run
+                // failed
+                foreach (string path in base64imagesToDelete)
+                {
+                    File.Delete(path);
                 }
             }
-
-            // clean up leftover images from base64encoding
-            foreach (string path in base64imagesToDelete)
-            {
-                File.Delete(path);
-            }
-
-            // The caller gets the exit status whether or not feedback was sent.
-            return result.Success;
         }
 
         private bool ExecutePowershell(ScriptingDataSinkData scriptingSettings, MessageParameters parameters)

@@ -99,7 +99,8 @@ namespace DBWedgeLib.Infrastructure
 
         /// <summary>
         /// The timeout is stopped first so it cannot complete the task a second time; a source that
-        /// has already completed is swapped for a new one so SetResult does not throw.
+        /// has already completed is swapped for a new one. TrySetResult, since a timeout that fires
+        /// as the answer arrives may get here at the same moment.
         /// </summary>
         public void SetInfoMessages(List<InfoMessageResponseData> messages)
         {
@@ -109,7 +110,7 @@ namespace DBWedgeLib.Infrastructure
                 // reset taskcompletionsource
                 _infoMessagesSource = new TaskCompletionSource<List<InfoMessageResponseData>>();
             }
-            _infoMessagesSource.SetResult(messages);
+            _infoMessagesSource.TrySetResult(messages);
         }
 
         private Timer _timeout_info;
@@ -120,6 +121,7 @@ namespace DBWedgeLib.Infrastructure
         /// </summary>
         private void StartInfoTimeout(int maxWaitTimeMs)
         {
+            ClearInfoTimeout();
             _timeout_info = new Timer
             {
                 AutoReset = false,

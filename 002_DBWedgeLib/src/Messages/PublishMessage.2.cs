@@ -80,7 +80,7 @@ namespace DBWedgeLib.Messages
 
               // Exactly one sink implementation must match each settings type, otherwise Single
               // throws.
-              _sinks.Single(e => e.SettingsType == sinkData.GetType()).Insert(sinkData, messageData);
+              _sinks.Single(e => e.SettingsType == sinkData.GetType()).ExecuteStatement(sinkData, messageData);
 
               var text = "Inserted into " + sinkData.Name;
               _logger.LogInformation(text);

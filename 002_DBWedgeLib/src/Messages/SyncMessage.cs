@@ -35,10 +35,13 @@ namespace DBWedgeLib.Messages
       {
          try
          {
-            var e = new DBWedgeDevice(JsonConvert.DeserializeObject<DeviceDataResponse>(data).Device);
+            var device = JsonConvert.DeserializeObject<DeviceDataResponse>(data).Device;
+            var stored = _config.Devices.Find(d => d.Equals(device));
+            var e = stored == null ? new DBWedgeDevice(device)
+                  : new DBWedgeDevice(device, stored.TotalReceived, stored.LastReceived) { IsPaused = stored.IsPaused, Encrypted = stored.Encrypted };
             // Remove drops the first entry that compares equal, and Add appends the newly built
-            // one, so a known device ends up once, at the end of the list, holding only the
-            // message's data.
+            // one, so a known device ends up once, at the end of the list, with the message's data
+            // and the stored counters and pause flag.
             _config.Devices.Remove(e);
             _config.Devices.Add(e);
             _config.Save();

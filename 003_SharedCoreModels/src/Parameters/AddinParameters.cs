@@ -35,7 +35,7 @@ namespace SharedCore.Models.Parameters
 
         public override int GetHashCode()
         {
-            return AddinId.GetHashCode();
+            return AddinId?.GetHashCode() ?? 0;
         }
     }
 }

@@ -86,9 +86,9 @@ namespace DBWedgeLib.Models.DataSinks
       var jObject = Newtonsoft.Json.Linq.JObject.Load(reader);
 
       // Create target object based on JObject
-      var typeRaw = jObject.FirstOrDefault<KeyValuePair<string, Newtonsoft.Json.Linq.JToken>>(x => x.Key.Equals("type", StringComparison.InvariantCultureIgnoreCase)).Value.ToString();
-      // The key is found case-insensitively, but the value match is exact. For example, "odbc"
-      // falls to the base type and loses the subclass properties.
+      var typeRaw = jObject.FirstOrDefault<KeyValuePair<string, Newtonsoft.Json.Linq.JToken>>(x => x.Key.Equals("type", StringComparison.InvariantCultureIgnoreCase)).Value?.ToString();
+      // The key is found case-insensitively, but the value match is exact. For example, "odbc",
+      // or an entry without the key, falls to the base type and loses the subclass properties.
       DataSinkData target = typeRaw switch
       {
         "ODBC" => new OdbcDataSinkData(),

@@ -29,17 +29,30 @@ namespace DBWedgeLib.Models.DataSinks
       var jsonObject = JObject.Load(reader);
 
       DataSinkData res = null;
-      // The "type" key is matched ignoring case. Without that key the switch below throws on a
-      // null reference.
+      // The "type" key is matched ignoring case. Without that key, or with an unknown type, the
+      // entry is read as a plain DataSinkData.
       var type = jsonObject.FirstOrDefault<System.Collections.Generic.KeyValuePair<string, JToken>>(x => x.Key.Equals("type", StringComparison.InvariantCultureIgnoreCase)).Value;
 
-      switch (type.ToString())
+      switch (type?.ToString())
       {
         case "ODBC":
           {
-            // ODBC is the only known type; any other leaves res null, so Populate and the Id check
-            // fail.
             res = new OdbcDataSinkData();
+            break;
+          }
+        case "SCRIPT":
+          {
+            res = new ScriptingDataSinkData();
+            break;
+          }
+        case "GROUP":
+          {
+            res = new GroupDataSinkData();
+            break;
+          }
+        default:
+          {
+            res = new DataSinkData();
             break;
           }
       }
