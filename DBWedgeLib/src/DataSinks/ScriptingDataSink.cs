@@ -64,7 +64,7 @@ namespace DBWedgeLib.DataSinks
             // Matches are collected once from the unchanged script, and each case calls
             // string.Replace, which swaps every occurrence of that exact text, so a placeholder
             // repeated in the script is filled on its first match.
-            var pattern = regex.Matches(scriptingSettings.Script);
+            var matches = regex.Matches(scriptingSettings.Script);
             List<string> regexSplit = new List<string>();
 
             // replace placeholders with data
@@ -76,7 +76,7 @@ namespace DBWedgeLib.DataSinks
 
             try
             {
-                foreach (var match in pattern)
+                foreach (var match in matches)
                 {
                     switch (match.ToString())
                     {
@@ -227,13 +227,13 @@ namespace DBWedgeLib.DataSinks
         {
             // powershell
             var regex = new Regex(_placeholderPattern);
-            var pattern = regex.Matches(scriptingSettings.FileLocation);
+            var matches = regex.Matches(scriptingSettings.FileLocation);
             // The path is FileLocation with every placeholder removed and outer spaces trimmed, so
             // 'C:\s\run.ps1 %Barcode%' gives 'C:\s\run.ps1'.
-            var tmpPath = regex.Replace(scriptingSettings.FileLocation, "").Trim();
+            var scriptPath = regex.Replace(scriptingSettings.FileLocation, "").Trim();
             List<string> regexSplit = new List<string>();
 
-            if (!File.Exists(tmpPath))
+            if (!File.Exists(scriptPath))
             {
                 throw new InvalidOperationException("Script file does not exist");
             }
@@ -241,7 +241,7 @@ namespace DBWedgeLib.DataSinks
             var powershellSettings = new ScriptingDataSinkData
             {
                 Name = scriptingSettings.Name,
-                Script = "pwsh -NoProfile -NonInteractive -File " + CommandLineHelper.EscapeParameter(tmpPath) + " " + string.Join(" ", pattern.Select(e => e.Value))
+                Script = "pwsh -NoProfile -NonInteractive -File " + CommandLineHelper.EscapeParameter(scriptPath) + " " + string.Join(" ", matches.Select(e => e.Value))
             };
             return ExecuteCommandLine(powershellSettings, parameters);
         }

@@ -73,10 +73,10 @@ namespace DBWedgeLib.Messages
                   bool actionPaused = false;
                   string pausedActionName = "";
                   if (messageData.Actions?.Count > 0) {
-                     foreach (var i in _config.DataSinks) {
-                        if (i.IsPaused == true && RequiredActionsSupported(i, messageData.Actions)) {
+                     foreach (var sink in _config.DataSinks) {
+                        if (sink.IsPaused == true && RequiredActionsSupported(sink, messageData.Actions)) {
                               actionPaused = true;
-                              pausedActionName = i.Name;
+                              pausedActionName = sink.Name;
                               break;
                         }
                      }

@@ -37,16 +37,16 @@ namespace DBWedgeLib.Messages
          {
             var device = JsonConvert.DeserializeObject<DeviceDataResponse>(data).Device;
             var stored = _config.Devices.Find(d => d.Equals(device));
-            var e = stored == null ? new DBWedgeDevice(device)
+            var syncedDevice = stored == null ? new DBWedgeDevice(device)
                   : new DBWedgeDevice(device, stored.TotalReceived, stored.LastReceived) { IsPaused = stored.IsPaused, Encrypted = stored.Encrypted };
             // Remove drops the first entry that compares equal, and Add appends the newly built
             // one, so a known device ends up once, at the end of the list, with the message's data
             // and the stored counters and pause flag.
-            _config.Devices.Remove(e);
-            _config.Devices.Add(e);
+            _config.Devices.Remove(syncedDevice);
+            _config.Devices.Add(syncedDevice);
             _config.Save();
-            _changeNotifier.TriggerLogEntry(this, new LogArgs { Message = "Syncing device: " + e.DeviceId });
-            _changeNotifier.TriggerDeviceSync(this, new DeviceSyncArgs { Action = DeviceSyncArgs.DeviceAction.Add, Device = e });
+            _changeNotifier.TriggerLogEntry(this, new LogArgs { Message = "Syncing device: " + syncedDevice.DeviceId });
+            _changeNotifier.TriggerDeviceSync(this, new DeviceSyncArgs { Action = DeviceSyncArgs.DeviceAction.Add, Device = syncedDevice });
          }
          catch (Exception ex)
          {
