@@ -582,7 +582,7 @@ namespace DBWedgeLib.DataSinks
                 // GetSchema fills a DataTable before the connection closes, so the deferred filter
                 // and projection still run after the using block ends. Only rows whose TABLE_TYPE
                 // is exactly "TABLE" are returned, which leaves out other types such as views.
-                return con.GetSchema(OdbcMetaDataCollectionNames.Tables).Rows.Cast<System.Data.DataRow>()
+                return con.GetSchema(OdbcMetaDataCollectionNames.Tables).Rows.Cast<DataRow>()
                     .Where(e => string.Compare(e["TABLE_TYPE"].ToString(), "TABLE", StringComparison.Ordinal) == 0)
                     .Select(e => e["TABLE_NAME"].ToString());
             }
@@ -620,7 +620,7 @@ namespace DBWedgeLib.DataSinks
                 // catalog and schema open. Columns whose TYPE_NAME is "COUNTER" are left out, and
                 // as in GetTables the query runs over an already filled DataTable.
                 return con.GetSchema(OdbcMetaDataCollectionNames.Columns, new string[] {null, null, settingsOdbc.Table})
-                    .Rows.Cast<System.Data.DataRow>()
+                    .Rows.Cast<DataRow>()
                     .Where(e => string.Compare(e["TYPE_NAME"].ToString(), "COUNTER", StringComparison.Ordinal) != 0)
                     .Select(e => new DataField() {Name = e["COLUMN_NAME"].ToString()});
             }

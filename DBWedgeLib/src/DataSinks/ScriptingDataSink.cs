@@ -65,7 +65,6 @@ namespace DBWedgeLib.DataSinks
             // string.Replace, which swaps every occurrence of that exact text, so a placeholder
             // repeated in the script is filled on its first match.
             var matches = regex.Matches(scriptingSettings.Script);
-            List<string> regexSplit = new List<string>();
 
             // replace placeholders with data
             var script = scriptingSettings.Script;
@@ -231,7 +230,6 @@ namespace DBWedgeLib.DataSinks
             // The path is FileLocation with every placeholder removed and outer spaces trimmed, so
             // 'C:\s\run.ps1 %Barcode%' gives 'C:\s\run.ps1'.
             var scriptPath = regex.Replace(scriptingSettings.FileLocation, "").Trim();
-            List<string> regexSplit = new List<string>();
 
             if (!File.Exists(scriptPath))
             {

@@ -34,11 +34,9 @@ namespace DBWedgeLib.Messages
       public static IEnumerable<Type> GetAllMessageTypes()
       {
          var baseType = typeof(IMessage);
-         var types = AppDomain.CurrentDomain.GetAssemblies()
-                              .SelectMany(s => s.GetTypes())
-                              .Where(p => baseType.IsAssignableFrom(p) && !p.IsInterface);
-
-         return types;
+         return AppDomain.CurrentDomain.GetAssemblies()
+                         .SelectMany(s => s.GetTypes())
+                         .Where(p => baseType.IsAssignableFrom(p) && !p.IsInterface);
       }
    }
 }

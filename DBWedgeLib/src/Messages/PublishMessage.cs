@@ -60,9 +60,7 @@ namespace DBWedgeLib.Messages
 
             messageData = SaveImages(messageData);
 
-            bool messageProcessed;
-            bool destinationFound;
-            ProcessDataSinks(messageData, out messageProcessed, out destinationFound);
+            ProcessDataSinks(messageData, out bool messageProcessed, out bool destinationFound);
             if (destinationFound) {
                // Reached when no endpoint ran, because every candidate was paused, a group, or
                // lacked the required actions. A paused endpoint that would accept the actions is
@@ -269,13 +267,11 @@ namespace DBWedgeLib.Messages
                   }
                   else
                   {
-                     string errorType                  = "ERROR";
-                     string errorData                  = ex.Message;
-                     var    insertErrorFeedbackMessage = new FeedbackParameters
+                     var insertErrorFeedbackMessage = new FeedbackParameters
                      {
                         Type         = "FEEDBACK",
-                        FeedbackType = errorType,
-                        FeedbackData = errorData,
+                        FeedbackType = "ERROR",
+                        FeedbackData = ex.Message,
                         Code         = "SDBC-INSERTERROR-001",
                         Source       = sinkData.Name,
                         Device       = messageData.Device,

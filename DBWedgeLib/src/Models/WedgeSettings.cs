@@ -291,15 +291,13 @@ namespace DBWedgeLib.Models
       //Table Lookup
       if (!DataSinks.Any(x => x.Id == "demoTableViewDbV2_2_0"))
       {
-        // The $ prefix has no interpolation holes here, so the string is identical to a plain
-        // literal and %KEY% stays as written.
         DataSinks.Add(new OdbcDataSinkData()
         {
           Id = "demoTableViewDbV2_2_0",
           Name = "Demo Table View (Microsoft SQL Server)",
           IsPaused = true,
           ConnectionString = @"DSN=SDBC_Interactive;Database=SDBC_Products;Trusted_Connection=yes;",
-          SQLStatement = $"SELECT * FROM dbo.Product WHERE ProductId = Convert(nvarchar(50), %KEY%)",
+          SQLStatement = "SELECT * FROM dbo.Product WHERE ProductId = Convert(nvarchar(50), %KEY%)",
           Comments = "To view the content of the SQL Server products database open the frontend (\"%ProgramData%\\CYVAVEL\\Scan-IT to Office Tools\\SDBC_Interactive.mdb\") with Microsoft Access.",
           SupportedActions = "formQuery_tableView",
           FileLocation = "%ProgramData%/CYVAVEL/Scan-IT to Office Tools/SDBC_Interactive.mdb"
@@ -407,8 +405,7 @@ namespace DBWedgeLib.Models
     /// </summary>
     public void LockSettings(string password)
     {
-      var hash = GetStringSha256Hash(password);
-      LockedHash = hash;
+      LockedHash = GetStringSha256Hash(password);
 
       Save();
     }

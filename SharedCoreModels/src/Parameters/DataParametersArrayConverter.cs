@@ -8,7 +8,6 @@ namespace SharedCore.Models.Parameters
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            List<T> list = (List<T>)value;
             serializer.Serialize(writer, value);
         }
     }
