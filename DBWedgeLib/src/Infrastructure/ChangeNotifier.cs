@@ -167,12 +167,7 @@ namespace DBWedgeLib.Infrastructure
             {
                 if (disposing)
                 {
-                    if (_timeout_info != null)
-                    {
-                        _timeout_info.Elapsed -= TimeoutInfoElapsed;
-                        _timeout_info.Stop();
-                        _timeout_info.Dispose();
-                    }
+                    ClearInfoTimeout();
                 }
 
                 disposedValue = true;
